@@ -1,0 +1,16 @@
+using UnityEngine;
+
+/// <summary>
+/// The slot's GameObject name must be an integer. Otherwise int.Parse throws.
+/// </summary>
+public class InventorySlot : MonoBehaviour
+{
+    public void SlotSelected()
+    {
+        string s = this.name;
+
+        int num = int.Parse(s);
+        Controls.InventorySelect(num);
+
+    }
+}

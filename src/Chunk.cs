@@ -50,7 +50,7 @@ public class Chunk
 
 	////////////////////////////////////////
 
-	public byte[,] biomes = new byte[chunkWidth, chunkHeight];
+	public byte[,] biomes = new byte[chunkWidth, chunkWidth];
 
 	////////////////////////////////////////
 

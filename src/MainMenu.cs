@@ -119,6 +119,7 @@ public class MainMenu : MonoBehaviour {
         if (stringSeconds.Length <= 1f) {
             stringSeconds = "0" + stringSeconds;
         }
+        TimeDisplayObject.GetComponent<UnityEngine.UI.Text>().text = minutes + ":" + stringSeconds;
     }
 
     private static void FillChunkWithAir(int x, int z) {

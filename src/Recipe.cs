@@ -11,7 +11,7 @@ public class Recipe
 	public readonly bool persistant;
 	public readonly bool showAd;
 
-	public Recipe (int id, bool persistant, bool showAd, ItemStack result, ItemStack[] ingredients)
+	public Recipe (int id, bool persistant, bool showAd, ItemStack result, params ItemStack[] ingredients)
 	{
 		this.id = id;
 		this.result = result;

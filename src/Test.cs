@@ -114,6 +114,10 @@ public class Test : MonoBehaviour
 	void FixedUpdate ()
 	{
 		timeSinceLastAd += Time.fixedDeltaTime;
+		if (timeSinceLastAd > timeBetweenAds) {
+			timeSinceLastAd = 0;
+			MainMenu.ShowAd ();
+		}
 
 		timeSinceLastAutosave += Time.fixedDeltaTime;
 		// Autosave runs on fixed time, about every 45 seconds, and the counter resets only when a

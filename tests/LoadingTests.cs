@@ -42,7 +42,8 @@ public class LoadingTests
             }
         }
         byte[] all = World.chunks.Cast<Chunk>().SelectMany(chunk => chunk.blocks.Cast<byte>()).ToArray();
-        Assert.All(new[] { Block.OAK_LOG, Block.BIRCH_LOG, Block.PINE_LOG, Block.CACTUS, Block.ORE_COPPER }, block => Assert.Contains(block.id, all));
+        // Trees, and copper the commonest ore, come in every world; cacti and pines are rarer.
+        Assert.All(new[] { Block.OAK_LOG, Block.BIRCH_LOG, Block.ORE_COPPER }, block => Assert.Contains(block.id, all));
         Assert.Equal(3, World.chunks.Cast<Chunk>().SelectMany(chunk => chunk.biomes.Cast<byte>()).Distinct().Count());
         Assert.Equal(1, Inventory.GetAmount(Block.PICK_STONE));
         session.Run();

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -22,14 +23,34 @@ public sealed class Session : IDisposable
 
     public Session(string platform = "Android", string data = null)
     {
-        foreach (Type type in new[] { typeof(World), typeof(Chunk), typeof(Inventory), typeof(Crafting), typeof(Controls), typeof(MainMenu), typeof(Test), typeof(Player) })
-        {
-            type.TypeInitializer.Invoke(null, null);
-        }
+        World.entities = new List<Entity>();
+        Chunk.uncombinedChunks.Clear();
+        Chunk.chunksToBuildFaces.Clear();
+        Chunk.buildingChunk = null;
+        Chunk.buildChunkPhase = 0;
+        Chunk.buildChunkphaseY = 0;
+        Inventory.quantities = new int[256];
+        Inventory.order = new List<Block>();
+        Crafting.recipes.Clear();
+        Crafting.requestRefresh = false;
+        Controls.fullInvOpen = false;
+        Controls.breakBlockCooldown = 0f;
+        Controls.breakBlockCooldownMax = 1f;
+        MainMenu.timeBeforeAdRemoval = 5400f;
+        Test.timeSinceLastAd = 0f;
+        Test.timeSinceLastAutosave = 0f;
+        SetPrivate(typeof(Test), "slotIDOffset", 5);
+        SetPrivate(typeof(Crafting), "displayingRecipes", new List<Recipe>());
+        SetPrivate(typeof(Crafting), "displayingRecipesObjects", new GameObject[100]);
         ownsData = data == null;
         this.data = data ?? Directory.CreateTempSubdirectory().FullName;
         Console.SetOut(TextWriter.Synchronized(output));
         Program.Start(new[] { "--platform", platform, "--data", this.data });
+    }
+
+    static void SetPrivate(Type type, string field, object value)
+    {
+        type.GetField(field, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, value);
     }
 
     /// <summary>Runs the host's commands and returns what they printed, a save included.</summary>

@@ -520,11 +520,11 @@ public class Chunk
 
 			buildChunkphaseY = i;
 			
-			// The chunk is finished when the last column has reached the top mini; it then gets
+			// The chunk is finished when the last column is past its top mini; it then gets
 			// the collected minis, combined, and the state is reset for the next queued chunk.
 			if (buildChunkPhase >= MiniChunk.miniChunkColumnsPerChunk - 1)
 			{
-				if (i >= MiniChunk.miniVertmax - 1)
+				if (i >= MiniChunk.miniVertmax)
 				{
 					buildingChunk.minis = buildChunkMinis;
 					buildingChunk.CombineMeshes();
@@ -536,7 +536,7 @@ public class Chunk
 			}
 			else
 			{
-				if (i >= MiniChunk.miniVertmax - 1)
+				if (i >= MiniChunk.miniVertmax)
 				{
 					buildChunkPhase++;
 					buildChunkphaseY = 0;

@@ -73,7 +73,7 @@ public static class Program
                     Input.leftMouseButton = false;
                     return;
                 case "touch":
-                    Touch(Number(words[1]), Number(words[2]), Number(words[3]), words.Length > 5 ? Number(words[4]) : 0, words.Length > 5 ? Number(words[5]) : 0);
+                    Touch(Number(words[1]), Number(words[2]), Number(words[3]), words.Length > 4 ? Number(words[4]) : 0, words.Length > 4 ? Number(words[5]) : 0);
                     return;
                 case "pause":
                     Engine.Pause();
@@ -83,7 +83,7 @@ public static class Program
                     return;
             }
         }
-        catch (Exception e) when (e is FormatException || e is ArgumentException || e is IndexOutOfRangeException)
+        catch (Exception e) when (e is FormatException || e is OverflowException || e is ArgumentException || e is IndexOutOfRangeException)
         {
         }
         Console.WriteLine(Usage);

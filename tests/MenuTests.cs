@@ -84,7 +84,7 @@ public class MenuTests
             Assert.NotNull(Block.nothingIcon);
         }
 
-        // On WindowsEditor the cube icons are rendered and written under a Windows folder name.
+        // On WindowsEditor the cube icons are rendered and written under the folder CubeRenderer names.
         string workingDirectory = Directory.GetCurrentDirectory();
         string icons = Directory.CreateTempSubdirectory().FullName;
         Directory.SetCurrentDirectory(icons);
@@ -92,9 +92,10 @@ public class MenuTests
         {
             using Session session = new Session("WindowsEditor");
             session.Run("frames 1", "click Play");
-            byte[] png = File.ReadAllBytes("C:\\CubeCraftIcons\\Dirt.png");
+            string[] written = Directory.GetFiles(icons);
+            byte[] png = File.ReadAllBytes(written.Single(file => file.EndsWith("Dirt.png")));
             Assert.Equal(new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G' }, png.Take(4));
-            Assert.False(File.Exists("C:\\CubeCraftIcons\\Stone Pk.png"));
+            Assert.DoesNotContain(written, file => file.EndsWith("Stone Pk.png"));
             Assert.Equal("loading", Engine.sceneName);
         }
         finally

@@ -142,7 +142,7 @@ namespace UnityEngine
                 method = type.GetMethod(message, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
                 messages[(type, message)] = method;
             }
-            if (method == null || behaviour.destroyed)
+            if (method == null || behaviour.gameObject.destroyed)
             {
                 return;
             }

@@ -70,20 +70,8 @@ namespace UnityEngine
                     Send(behaviours[i], "Start");
                 }
             }
-            foreach (MonoBehaviour behaviour in behaviours.ToArray())
-            {
-                if (started.Contains(behaviour) && IsActive(behaviour))
-                {
-                    Send(behaviour, "FixedUpdate");
-                }
-            }
-            foreach (MonoBehaviour behaviour in behaviours.ToArray())
-            {
-                if (started.Contains(behaviour) && IsActive(behaviour))
-                {
-                    Send(behaviour, "Update");
-                }
-            }
+            SendToStarted("FixedUpdate");
+            SendToStarted("Update");
             foreach (GameObject gameObject in objects.ToArray())
             {
                 Camera camera = gameObject.GetComponent<Camera>();
@@ -125,6 +113,17 @@ namespace UnityEngine
                 gameObject.inScene = false;
                 objects.Remove(gameObject);
                 behaviours.RemoveAll(behaviour => behaviour.gameObject == gameObject);
+            }
+        }
+
+        static void SendToStarted(string message)
+        {
+            foreach (MonoBehaviour behaviour in behaviours.ToArray())
+            {
+                if (started.Contains(behaviour) && IsActive(behaviour))
+                {
+                    Send(behaviour, message);
+                }
             }
         }
 

@@ -348,11 +348,26 @@ public static class World
 
 	public static void Draw()
 	{
-		for (int x = GetViewXMin(); x <= GetViewXMax(); x++)
+		foreach (Chunk chunk in GetChunksInView())
 		{
-			for (int z = GetViewZMin(); z <= GetViewZMax(); z++)
+			chunk.Draw();
+		}
+	}
+
+	/// <summary>
+	/// The view's bounds are worked out once, not at every step of the loops.
+	/// </summary>
+	private static IEnumerable<Chunk> GetChunksInView()
+	{
+		int xMax = GetViewXMax();
+		int zMin = GetViewZMin();
+		int zMax = GetViewZMax();
+
+		for (int x = GetViewXMin(); x <= xMax; x++)
+		{
+			for (int z = zMin; z <= zMax; z++)
 			{
-				chunks[x, z].Draw();
+				yield return chunks[x, z];
 			}
 		}
 	}
@@ -368,16 +383,11 @@ public static class World
 	{
 		Entity.UpdateEveryFrameAllEntities(delta);
 
-		for (int x = GetViewXMin(); x <= GetViewXMax(); x++)
+		foreach (Chunk chunk in GetChunksInView())
 		{
-			for (int z = GetViewZMin(); z <= GetViewZMax(); z++)
+			if (!chunk.isRendered && chunk != Chunk.buildingChunk && !Chunk.chunksToBuildFaces.Contains(chunk) && chunk.CanBuildFaces())
 			{
-				Chunk chunk = chunks[x, z];
-
-				if (!chunk.isRendered && chunk != Chunk.buildingChunk && !Chunk.chunksToBuildFaces.Contains(chunk) && chunk.CanBuildFaces())
-				{
-					Chunk.chunksToBuildFaces.Add(chunk);
-				}
+				Chunk.chunksToBuildFaces.Add(chunk);
 			}
 		}
 	}

@@ -248,7 +248,7 @@ public class Block {
         // Pixel size of one atlas cell, e.g. a 256 wide texture gives 32.
         int textureBlockSize = Mathf.RoundToInt(textureSize / 8f);
 
-        nothingIcon = Resources.Load("Sprites/empty slot") as Sprite;
+        nothingIcon = Resources.Load<Sprite>("Sprites/empty slot");
 
         for (int i = 0; i < fromID.Length; i++) {
             Block block = fromID[i];

@@ -310,12 +310,12 @@ public class Chunk
 	}
 
 	/// <summary>
-	/// Recalculates the column only when y lies below the recorded height; a block set above it
-	/// leaves the map unchanged.
+	/// Recalculates the column only when y lies at or above the recorded height; a block set below
+	/// it leaves the map unchanged.
 	/// </summary>
 	public void OnSetBlockNewHeight(int x, byte y, int z)
 	{
-		if (y < heightMap[x, z])
+		if (y >= heightMap[x, z])
 		{
 			CalculateHeightColumn(x, z);
 		}
@@ -410,6 +410,10 @@ public class Chunk
 
 	public void CombineMeshes()
 	{
+		if (mesh != null)
+		{
+			Object.Destroy(mesh);
+		}
 		mesh = new Mesh();
 
 		CombineInstance[] combine = new CombineInstance[minis.Count];

@@ -307,9 +307,8 @@ public class Crafting
                             left -= amount;
                             Inventory.SetAmountRaw(type, Inventory.GetAmount(type) - amount);
                         }
-                        // Stops at the first child that yields nothing. Once left reaches zero,
-                        // every later child yields nothing.
-                        if (amount <= 0)
+                        // Stops once nothing is owed; a child that yields nothing is passed over.
+                        if (left <= 0)
                         {
                             break;
                         }

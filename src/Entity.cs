@@ -315,7 +315,7 @@ public class Entity
             if (collidedBlocks.Count > 0)
             {
                 // Starts from the first hit block's first bounds top, then raises it by the tops
-                // of the remaining bounds.
+                // of every hit block's bounds.
                 float maxY = 999;
                 //find the highest block
                 for (int i = 0; i < collidedBlocks.Count; i++)
@@ -326,7 +326,7 @@ public class Entity
                     {
                         maxY = oset + block.collisionBounds[0].end.y;
                     }
-                    for (int j = 1; j < block.collisionBounds.Length; j++)
+                    for (int j = 0; j < block.collisionBounds.Length; j++)
                     {
                         Bounds bounds = block.collisionBounds[j];
                         if (oset + bounds.end.y > maxY)
@@ -394,7 +394,7 @@ public class Entity
                     {
                         maxY = oset + block.collisionBounds[0].end.y;
                     }
-                    for (int j = 1; j < block.collisionBounds.Length; j++)
+                    for (int j = 0; j < block.collisionBounds.Length; j++)
                     {
                         Bounds bounds = block.collisionBounds[j];
                         if (oset + bounds.end.y > maxY)
@@ -536,7 +536,7 @@ public class Entity
         {
             if (!World.entities[i].shouldBeRemoved)
             {
-                World.entities[i].CustomUpdate(Time.fixedDeltaTime);
+                World.entities[i].CustomUpdate(delta);
             }
         }
     }
@@ -547,7 +547,7 @@ public class Entity
         {
             if (!World.entities[i].shouldBeRemoved)
             {
-                World.entities[i].UpdateEveryFrame(Time.fixedDeltaTime);
+                World.entities[i].UpdateEveryFrame(delta);
             }
         }
 
@@ -556,7 +556,7 @@ public class Entity
 
     public static void DoAllEntityRemovals()
     {
-        List<Entity> fd = new List<Entity>();
+        List<Entity> fd = World.entities.FindAll(entity => entity.shouldBeRemoved);
 
         for (int i = 0; i < fd.Count; i++)
         {

@@ -76,8 +76,8 @@ public class Inventory
         order.Remove(type);
         if (GetAmount(type) > 0)
         {
-            // List.Insert at index 1 throws unless order still holds at least one other block.
-            order.Insert(1, type);
+            // With no other block held, the block goes first.
+            order.Insert(order.Count > 0 ? 1 : 0, type);
         }
         UpdateInvSlots();
     }

@@ -22,6 +22,7 @@ public class Loading : MonoBehaviour {
 	// Use this for initialization
 	void Start () {
 		tick = 0;
+		loadTime = 0;
 		World.chunks = new Chunk[World.normalChunksX, World.normalChunksZ];
 		Player.local.pos.x = World.chunks.GetLength(0) * Chunk.chunkWidth/2 + 0.1f;
 		Player.local.pos.z = World.chunks.GetLength(1) * Chunk.chunkWidth/2;

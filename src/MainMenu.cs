@@ -164,7 +164,10 @@ public class MainMenu : MonoBehaviour {
     }
 
     public void ConfirmDeleteWorld() {
-        File.Delete(file);
+        // With no world saved, perhaps not even its folder, there is nothing to delete.
+        if (GameExists()) {
+            File.Delete(file);
+        }
         Debug.Log("World Deleted!!");
         Options(false);
     }
@@ -203,9 +206,9 @@ public class MainMenu : MonoBehaviour {
     }
     
     private static void DoActualSaveGame() {
-        // Holding the same lock keeps SaveGame from starting a second save while this one writes
-        // the temp file.
-        lock (saveGameLock) {
+        // The flag, set by SaveGame, keeps a second save from starting while this one writes the
+        // temp file; the lock is not held here, so SaveGame answers at once meanwhile.
+        try {
             Debug.Log("Saving Game: " + file);
             if (!Directory.Exists(filePath)) {
                 Directory.CreateDirectory(filePath);
@@ -225,17 +228,18 @@ public class MainMenu : MonoBehaviour {
             File.WriteAllBytes(tempFile, BitConverter.GetBytes(timeBeforeAdRemoval));
             File.Delete(fileGeneral);
             File.Move(tempFile, fileGeneral);
-            // Cleared only after both moves succeed; if an exception escapes, the flag stays true
-            // and later saves are refused.
-            savingGame = false;
             Debug.Log("Game Saved");
+        } finally {
+            // Cleared even when an exception escapes, so a failed save refuses no later one.
+            savingGame = false;
         }
     }
     
     void OnApplicationPause(bool pauseStatus) {
         if (pauseStatus) {
             // Writes the timer straight to the general file without the temp-file step, so the ad
-            // countdown survives the app being suspended.
+            // countdown survives the app being suspended; the folder is made if no save made it.
+            Directory.CreateDirectory(filePath);
             File.WriteAllBytes(fileGeneral, BitConverter.GetBytes(timeBeforeAdRemoval));
         }
     }
@@ -249,6 +253,8 @@ public class MainMenu : MonoBehaviour {
         	+ World.chunks.GetLength(0) * World.chunks.GetLength(1) * (Chunk.chunkWidth * Chunk.chunkWidth + 8 + 1)
         //BiomeMaps
             + World.chunks.GetLength(0) * World.chunks.GetLength(1) * (Chunk.chunkWidth * Chunk.chunkWidth + 8 + 1)
+        //Block data arrays, and the third flag byte
+            + World.chunks.GetLength(0) * World.chunks.GetLength(1) * (Chunk.chunkWidth * Chunk.chunkWidth * Chunk.chunkHeight + 12 + 1)
         //Extra buffer for inventory and other things
             + 65536;
         Byte[] data = new Byte[arraySize];

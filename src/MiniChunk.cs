@@ -510,8 +510,13 @@ public class MiniChunk
             }
         }
 
-        // A new Mesh is created on every build. Only the used prefix of each scratch buffer is
-        // copied, so the mesh owns its arrays and the next build cannot change them.
+        // A new Mesh is created on every build, the previous one destroyed. Only the used prefix of
+        // each scratch buffer is copied, so the mesh owns its arrays and the next build cannot
+        // change them.
+        if (mesh != null)
+        {
+            UnityEngine.Object.Destroy(mesh);
+        }
         mesh = new Mesh();
         var newVerts = new Vector3[indexVerts];
         Array.Copy(verts, newVerts, indexVerts);

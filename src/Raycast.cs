@@ -301,7 +301,9 @@ public class Raycast
 			if (World.GetBlock (x, y, z).raycastSolid) {
 				Raycast ray = LineSegmentBoxIntersection (origin, dir.normalized, new Vector3 (x, y, z), World.GetBlock (x, y, z).raycastBounds);
 				if (ray.hit) {
-					if (ray.distance > rad) {
+					// The hit's distance is measured along the normalized dir, so it is held to the
+					// whole reach, not to the reach in units of dir.
+					if (ray.distance > rad * dir.magnitude) {
 						ray.hit = false;
 					}
 					return ray;

@@ -65,7 +65,7 @@ public class Test : MonoBehaviour
 		float inventoryTop = 4f + slotsVertical * slotHeight;
 		for (int y = 0; y < slotsVertical; y++) {
 			// Rows are laid out from the top of the inner rect downward, with row 0 at the top.
-			float yOffset = inventoryTop - (y * slotHeight) - slotWidth - 4f;
+			float yOffset = inventoryTop - (y * slotHeight) - slotHeight - 4f;
 			for (int x = 0; x < slotsHorizontal; x++) {
 				GameObject invSlot = (GameObject)Instantiate (SlotPrefab, new Vector3 (0, 0, 0), Quaternion.identity);
 				invSlot.transform.SetParent (SlotsInnerObject.transform);

@@ -4,6 +4,7 @@
 using System;
 using System.Collections.Generic;
 using System.Reflection;
+using System.Runtime.ExceptionServices;
 
 namespace UnityEngine
 {
@@ -17,6 +18,16 @@ namespace UnityEngine
         internal static string pendingScene;
 
         public static string sceneName { get; private set; }
+
+        /// <summary>An exception that escapes a thread the scripts started is printed, and the game goes on.</summary>
+        static Engine()
+        {
+            ExceptionHandling.SetUnhandledExceptionHandler(exception =>
+            {
+                Console.WriteLine(exception);
+                return true;
+            });
+        }
 
         /// <summary>The current scene's objects, in the order they were made.</summary>
         public static IReadOnlyList<GameObject> sceneObjects => objects;

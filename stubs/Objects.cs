@@ -82,10 +82,17 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>Takes the object, with its children, out of its scene.</summary>
+        /// <summary>
+        /// Takes the object, with its children, out of its scene; any other object, a mesh say, is
+        /// only marked destroyed.
+        /// </summary>
         public static void Destroy(Object obj)
         {
-            GameObject gameObject = (GameObject)obj;
+            obj.destroyed = true;
+            if (!(obj is GameObject gameObject))
+            {
+                return;
+            }
             Transform parent = gameObject.transform.parentTransform;
             if (parent != null)
             {

@@ -79,7 +79,14 @@ namespace UnityEngine
             assets[path] = asset;
         }
 
-        public static Object Load(string path) => assets.TryGetValue(path, out Object asset) ? asset : null;
+        /// <summary>
+        /// Gives the main asset: for a texture imported as a sprite, registered as its Sprite,
+        /// that is the texture.
+        /// </summary>
+        public static Object Load(string path) => Load<Object>(path) is Sprite sprite ? sprite.texture : Load<Object>(path);
+
+        /// <summary>Gives the asset of that type at the path, a sprite's Sprite itself included.</summary>
+        public static T Load<T>(string path) where T : Object => assets.TryGetValue(path, out Object asset) ? asset as T : null;
     }
 
     public static class Debug

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -103,6 +104,13 @@ public class GameTests
         Assert.Equal(2, Inventory.GetAmount(Block.PICK_STONE));
         Assert.Equal(0, Inventory.GetAmount(Block.OAK_WOOD) + Inventory.GetAmount(Block.BIRCH_WOOD) + Inventory.GetAmount(Block.STONE));
         Assert.False(ButtonOf(pickaxe).interactable);
+
+        // Nor need the first kind of wood be held at all.
+        Inventory.SetAmount(Block.PINE_WOOD, 10);
+        Inventory.SetAmount(Block.STONE, 15);
+        session.Run("click Button " + (Array.IndexOf(Rows().Where(row => ButtonOf(row).interactable).ToArray(), pickaxe) + 1));
+        Assert.Equal(3, Inventory.GetAmount(Block.PICK_STONE));
+        Assert.Equal(0, Inventory.GetAmount(Block.PINE_WOOD) + Inventory.GetAmount(Block.STONE));
     }
 
     [Fact]
@@ -113,6 +121,13 @@ public class GameTests
         Assert.Contains("[ads] video ad shown", session.Run("click Inventory", "click Rewards", "click Claim"));
         Assert.Equal(1, Inventory.GetAmount(Block.ORE_DIAMOND));
         Assert.Equal(Block.ORE_DIAMOND, Inventory.order[1]);
+
+        // With nothing else held, the diamond comes first.
+        Inventory.SetAmount(Block.PICK_STONE, 0);
+        Inventory.SetAmount(Block.ORE_DIAMOND, 0);
+        session.Run("click Claim");
+        Assert.Equal(new[] { Block.ORE_DIAMOND }, Inventory.order);
+        Assert.Equal("Diamond", NameIn("1"));
     }
 
     [Fact]
@@ -138,13 +153,26 @@ public class GameTests
             session.Run("pause");
             Assert.True(File.Exists(session.worldFile));
             Assert.True(File.Exists(timer));
+
+            // A save asked for while another writes is refused at once.
+            int start = session.printed.Length;
+            Assert.True(MainMenu.SaveGame());
+            SpinWait.SpinUntil(() => session.printed.IndexOf("Saving Game", start) >= 0);
+            Assert.False(MainMenu.SaveGame());
+            session.Run();
+
+            // A save that fails, its temp file's name taken by a folder, refuses no later one.
+            string temp = Path.Combine(session.data, "worlds/classic/tempFile.dat");
+            Directory.CreateDirectory(temp);
+            Assert.DoesNotContain("Game Saved", session.Run("click Save"));
+            Directory.Delete(temp);
+            Assert.Contains("Game Saved", session.Run("click Save"));
         }
 
-        // Pausing the menu writes the ad timer alone.
+        // Pausing the menu writes the ad timer alone, before any save has made its folder.
         using (Session session = new Session())
         {
             timer = Path.Combine(session.data, "worlds/classic/data.dat");
-            Directory.CreateDirectory(Path.GetDirectoryName(timer));
             session.Run("frames 50", "pause");
             Assert.Equal(5399f, BitConverter.ToSingle(File.ReadAllBytes(timer)), 2);
             Assert.False(File.Exists(session.worldFile));

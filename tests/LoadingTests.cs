@@ -65,6 +65,11 @@ public class LoadingTests
             Player.local.vel = new Vector3(1f, 2f, 3f);
             Player.local.pitch = 0.5f;
             Player.local.yaw = 1.5f;
+            // Chunks that carry block data keep it.
+            for (int x = 0; x < 4; x++)
+            {
+                World.chunks[x, 8].SetBlockData(1, 2, 3, 7);
+            }
             // Saved straight away, with no frame to move the player while the save thread reads it.
             Assert.True(MainMenu.SaveGame());
             Assert.Contains("Game Saved", session.Run());
@@ -73,6 +78,7 @@ public class LoadingTests
         {
             Assert.Contains("Loading Game", session.Run("frames 1", "click Play", "frames 1"));
             Assert.Equal(blocks, World.chunks[8, 8].blocks);
+            Assert.All(Enumerable.Range(0, 4), x => Assert.Equal(7, World.chunks[x, 8].GetBlockData(1, 2, 3)));
             Assert.Equal(new[] { Block.PICK_STONE, Block.SAND }, Inventory.order);
             Assert.Equal(7, Inventory.GetAmount(Block.SAND));
             Assert.Equal(new Vector3(100.5f, 50f, 90.25f), Player.local.pos);

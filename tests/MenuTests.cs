@@ -48,11 +48,16 @@ public class MenuTests
     public void OptionsPanelsShowAndHideAndConfirmDeletesTheWorld()
     {
         using Session session = new Session();
+        GameObject buttons = Session.Find("MainMenuButtons"), options = Session.Find("OptionsPanel"), delete = Session.Find("DeleteWorldPanel");
+        // With no world saved yet, nor its folder, Confirm closes the panels all the same.
+        session.Run("frames 1", "click Options", "click Delete World", "click Confirm");
+        Assert.False(delete.activeSelf);
+        Assert.True(buttons.activeSelf);
+
         Directory.CreateDirectory(Path.GetDirectoryName(session.worldFile));
         File.WriteAllText(session.worldFile, "a saved world");
-        GameObject buttons = Session.Find("MainMenuButtons"), options = Session.Find("OptionsPanel"), delete = Session.Find("DeleteWorldPanel");
 
-        session.Run("frames 1", "click Options");
+        session.Run("click Options");
         Assert.False(buttons.activeSelf);
         Assert.True(options.activeSelf);
         session.Run("click Back");

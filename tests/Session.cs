@@ -70,6 +70,9 @@ public sealed class Session : IDisposable
 
     public string worldFile => Path.Combine(data, "worlds/classic/world1.dat");
 
+    /// <summary>All that the game has printed so far.</summary>
+    public string printed => output.ToString();
+
     public static GameObject Find(string name) => Engine.sceneObjects.First(o => o.name == name);
     public static string TextOf(string name) => Find(name).GetComponent<Text>().text;
 
@@ -121,17 +124,11 @@ public sealed class Session : IDisposable
         Fill(0, 9, 0, end, 9, end, Block.GRASS);
     }
 
+    /// <summary>Waits for a save in progress to end, ten seconds at most.</summary>
     static void WaitForSave()
     {
         FieldInfo saving = typeof(MainMenu).GetField("savingGame", BindingFlags.NonPublic | BindingFlags.Static);
-        object saveLock = typeof(MainMenu).GetField("saveGameLock", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-        while ((bool)saving.GetValue(null))
-        {
-            Thread.Sleep(1);
-        }
-        lock (saveLock)
-        {
-        }
+        Assert.True(SpinWait.SpinUntil(() => !(bool)saving.GetValue(null), 10000), "the save never ended");
     }
 
     public void Dispose()

@@ -46,6 +46,13 @@ public class WorldTests
         World.SetBlock(21, 10, 21, Block.SNOW_SHEET);
         Assert.True(World.PlaceBlock(21, 10, 21, Block.DIRT));
         Assert.Equal(Block.DIRT, World.GetBlock(21, 10, 21));
+
+        // The height map follows a block built on a column's top, and its breaking.
+        World.chunks[1, 1].CalculateHeightMap();
+        World.PlaceBlock(22, 10, 22, Block.DIRT);
+        Assert.Equal(10, World.chunks[1, 1].heightMap[6, 6]);
+        World.BreakBlock(22, 10, 22);
+        Assert.Equal(9, World.chunks[1, 1].heightMap[6, 6]);
     }
 
     [Fact]
@@ -149,6 +156,31 @@ public class WorldTests
         entity.movement = new Vector2(1f, 0f);
         Step(entity, 200);
         Assert.Equal(5 * 16 - 32.1f - entity.width, entity.pos.x, 3);
+    }
+
+    [Fact]
+    public void EveryFrameEntitiesGetTheFramesDeltaAndRemovedOnesGo()
+    {
+        Probe probe = new Probe(new Vector3(40f, 10f, 40f));
+        Entity.UpdateEveryFrameAllEntities(0.05f);
+        Assert.Equal(0.05f, probe.delta);
+        probe.Remove();
+        Entity.UpdateEveryFrameAllEntities(0.05f);
+        Assert.DoesNotContain(probe, World.entities);
+    }
+
+    class Probe : Entity
+    {
+        public float delta;
+
+        public Probe(Vector3 pos) : base(pos)
+        {
+        }
+
+        public override void UpdateEveryFrame(float delta)
+        {
+            this.delta = delta;
+        }
     }
 
     static void Step(Entity entity, int steps)

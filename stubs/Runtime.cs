@@ -83,7 +83,11 @@ namespace UnityEngine
         /// Gives the main asset: for a texture imported as a sprite, registered as its Sprite,
         /// that is the texture.
         /// </summary>
-        public static Object Load(string path) => Load<Object>(path) is Sprite sprite ? sprite.texture : Load<Object>(path);
+        public static Object Load(string path)
+        {
+            Object asset = Load<Object>(path);
+            return asset is Sprite sprite ? sprite.texture : asset;
+        }
 
         /// <summary>Gives the asset of that type at the path, a sprite's Sprite itself included.</summary>
         public static T Load<T>(string path) where T : Object => assets.TryGetValue(path, out Object asset) ? asset as T : null;

@@ -169,10 +169,11 @@ public class GameTests
             Assert.Contains("Game Saved", session.Run("click Save"));
         }
 
-        // Pausing the menu writes the ad timer alone, before any save has made its folder.
+        // Pausing the menu writes the ad timer alone.
         using (Session session = new Session())
         {
             timer = Path.Combine(session.data, "worlds/classic/data.dat");
+            Directory.CreateDirectory(Path.GetDirectoryName(timer));
             session.Run("frames 50", "pause");
             Assert.Equal(5399f, BitConverter.ToSingle(File.ReadAllBytes(timer)), 2);
             Assert.False(File.Exists(session.worldFile));

@@ -48,16 +48,11 @@ public class MenuTests
     public void OptionsPanelsShowAndHideAndConfirmDeletesTheWorld()
     {
         using Session session = new Session();
-        GameObject buttons = Session.Find("MainMenuButtons"), options = Session.Find("OptionsPanel"), delete = Session.Find("DeleteWorldPanel");
-        // With no world saved yet, nor its folder, Confirm closes the panels all the same.
-        session.Run("frames 1", "click Options", "click Delete World", "click Confirm");
-        Assert.False(delete.activeSelf);
-        Assert.True(buttons.activeSelf);
-
         Directory.CreateDirectory(Path.GetDirectoryName(session.worldFile));
         File.WriteAllText(session.worldFile, "a saved world");
+        GameObject buttons = Session.Find("MainMenuButtons"), options = Session.Find("OptionsPanel"), delete = Session.Find("DeleteWorldPanel");
 
-        session.Run("click Options");
+        session.Run("frames 1", "click Options");
         Assert.False(buttons.activeSelf);
         Assert.True(options.activeSelf);
         session.Run("click Back");

@@ -88,9 +88,9 @@ namespace UnityEngine
         /// </summary>
         public static void Destroy(Object obj)
         {
-            obj.destroyed = true;
             if (!(obj is GameObject gameObject))
             {
+                obj.destroyed = true;
                 return;
             }
             Transform parent = gameObject.transform.parentTransform;

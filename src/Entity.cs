@@ -108,16 +108,15 @@ public class Entity
         Vector2 movement = this.movement * walkForce * delta;
         this.vel.x += movement.x;
         this.vel.z += movement.y;
-        Vector2 mag = new Vector2(this.vel.x, this.vel.z);
+        Vector2 horizontalVel = new Vector2(this.vel.x, this.vel.z);
         // Clamps the horizontal length, not each axis. Example: (4, 4) has length 5.66 and becomes
         // (3.54, 3.54).
-        if (mag.magnitude > maxSpeed)
+        if (horizontalVel.magnitude > maxSpeed)
         {
-            mag = new Vector2(this.vel.x, this.vel.z);
-            mag.Normalize();
-            mag *= maxSpeed;
-            this.vel.x = mag.x;
-            this.vel.z = mag.y;
+            horizontalVel.Normalize();
+            horizontalVel *= maxSpeed;
+            this.vel.x = horizontalVel.x;
+            this.vel.z = horizontalVel.y;
         }
         this.vel.y -= gravity * delta;
         // Friction divides the velocity by 1 + f·delta. Example: f = 10 and delta = 0.02 divides
@@ -138,14 +137,14 @@ public class Entity
 
         List<Block> collidedBlocks = new List<Block>();
         List<int> collidedY = new List<int>();
-        List<Block> collidedBlocksTop = new List<Block>();
-        List<int> collidedYTop = new List<int>();
+        List<Block> collidedBlocksZ = new List<Block>();
+        List<int> collidedYZ = new List<int>();
 
         Vector3 newPos = pos + vel * delta;
         Vector3 oldMaxStepPosition = newPos;
         // Pass 0 resolves X, pass 1 resolves Y, pass 2 resolves Z. Each pass commits its axis to
         // pos before the next, so later passes test against the updated position.
-        for (int x = 0; x < 3; x++)
+        for (int axis = 0; axis < 3; axis++)
         {
             // Scans floor(pos-3) to floor(pos+3) on each axis, about 7 cells around the entity.
             for (int ix = Mathf.FloorToInt(pos.x - 3.0f); ix <= Mathf.FloorToInt(pos.x + 3.0f); ix++)
@@ -161,17 +160,17 @@ public class Entity
 
                             // Whole-cell overlap tests on the two axes other than the one being
                             // resolved. A bounds box spans ix + offset1 up to ix + 1 + offset2.
-                            bool checkXY = (Mathf.CeilToInt(pos.x + width - bounds.offset1.x) > ix) && (Mathf.FloorToInt(pos.x - bounds.offset2.x) < ix + 1);
-                            bool checkYY = (Mathf.CeilToInt(pos.y + height - bounds.offset1.y) > iy) && (Mathf.FloorToInt(pos.y - bounds.offset2.y) < iy + 1);
-                            bool checkZY = (Mathf.CeilToInt(pos.z + width - bounds.offset1.z) > iz) && (Mathf.FloorToInt(pos.z - bounds.offset2.z) < iz + 1);
+                            bool overlapX = (Mathf.CeilToInt(pos.x + width - bounds.offset1.x) > ix) && (Mathf.FloorToInt(pos.x - bounds.offset2.x) < ix + 1);
+                            bool overlapY = (Mathf.CeilToInt(pos.y + height - bounds.offset1.y) > iy) && (Mathf.FloorToInt(pos.y - bounds.offset2.y) < iy + 1);
+                            bool overlapZ = (Mathf.CeilToInt(pos.z + width - bounds.offset1.z) > iz) && (Mathf.FloorToInt(pos.z - bounds.offset2.z) < iz + 1);
 
-                            if (x == 0)
+                            if (axis == 0)
                             {
                                 float endX = ix - width;
 
-                                if (checkYY)
+                                if (overlapY)
                                 {
-                                    if (checkZY)
+                                    if (overlapZ)
                                     {
                                         // Hits only when crossing the block's +X face this step.
                                         // Velocity on the axis is zeroed, and the target is placed
@@ -210,12 +209,12 @@ public class Entity
                                     }
                                 }
                             }
-                            else if (x == 1)
+                            else if (axis == 1)
                             {
                                 float endY = iy - height;
-                                if (checkXY)
+                                if (overlapX)
                                 {
-                                    if (checkZY)
+                                    if (overlapZ)
                                     {
                                         // Landing is the only place onGround becomes true. Gravity
                                         // makes vel.y negative every step, so a resting entity
@@ -249,13 +248,13 @@ public class Entity
                                     }
                                 }
                             }
-                            else if (x == 2)
+                            else if (axis == 2)
                             {
                                 float endZ = iz - width;
 
-                                if (checkXY)
+                                if (overlapX)
                                 {
-                                    if (checkYY)
+                                    if (overlapY)
                                     {
                                         if (vel.z < 0) //moving north (towards -z)
                                         {
@@ -266,10 +265,10 @@ public class Entity
                                                     vel.z = 0;
                                                     newPos = pos + vel * delta;
                                                     newPos.z = (iz + 1) + bounds.offset2.z;
-                                                    // Z-axis hits go into the separate Top lists for
+                                                    // Z-axis hits go into the separate Z lists for
                                                     // their own step-up check.
-                                                    collidedBlocksTop.Add(block);
-                                                    collidedYTop.Add(iy);
+                                                    collidedBlocksZ.Add(block);
+                                                    collidedYZ.Add(iy);
                                                     continue; //next bounds
                                                 }
                                             }
@@ -283,8 +282,8 @@ public class Entity
                                                     vel.z = 0;
                                                     newPos = pos + vel * delta;
                                                     newPos.z = endZ + bounds.offset1.z;
-                                                    collidedBlocksTop.Add(block);
-                                                    collidedYTop.Add(iy);
+                                                    collidedBlocksZ.Add(block);
+                                                    collidedYZ.Add(iy);
                                                 }
                                             }
                                         }
@@ -295,15 +294,15 @@ public class Entity
                     }
                 }
             }
-            if (x == 0)
+            if (axis == 0)
             {
                 this.pos.x = newPos.x;
             }
-            else if (x == 1)
+            else if (axis == 1)
             {
                 this.pos.y = newPos.y;
             }
-            else if (x == 2)
+            else if (axis == 2)
             {
                 this.pos.z = newPos.z;
             }
@@ -321,17 +320,17 @@ public class Entity
                 for (int i = 0; i < collidedBlocks.Count; i++)
                 {
                     Block block = collidedBlocks[i];
-                    float oset = collidedY[i];
+                    float blockY = collidedY[i];
                     if (i == 0)
                     {
-                        maxY = oset + block.collisionBounds[0].end.y;
+                        maxY = blockY + block.collisionBounds[0].end.y;
                     }
                     for (int j = 0; j < block.collisionBounds.Length; j++)
                     {
                         Bounds bounds = block.collisionBounds[j];
-                        if (oset + bounds.end.y > maxY)
+                        if (blockY + bounds.end.y > maxY)
                         {
-                            maxY = oset + bounds.end.y;
+                            maxY = blockY + bounds.end.y;
                         }
                     }
                 }
@@ -347,12 +346,12 @@ public class Entity
                 float stepHeight = posCopy.y - oldPos.y;
                 if (stepHeight > 0.0f && stepHeight <= maxStep)
                 {
-                    bool noCollision = false;
-                    for (int ix = Mathf.FloorToInt(posCopy.x - 3.0f); ix <= Mathf.FloorToInt(posCopy.x + 3.0f) && !noCollision; ix++)
+                    bool collides = false;
+                    for (int ix = Mathf.FloorToInt(posCopy.x - 3.0f); ix <= Mathf.FloorToInt(posCopy.x + 3.0f) && !collides; ix++)
                     {
-                        for (int iy = Mathf.FloorToInt(posCopy.y - 3.0f); iy <= Mathf.FloorToInt(posCopy.y + 3.0f) && !noCollision; iy++)
+                        for (int iy = Mathf.FloorToInt(posCopy.y - 3.0f); iy <= Mathf.FloorToInt(posCopy.y + 3.0f) && !collides; iy++)
                         {
-                            for (int iz = Mathf.FloorToInt(posCopy.z - 3.0f); iz <= Mathf.FloorToInt(posCopy.z + 3.0f) && !noCollision; iz++)
+                            for (int iz = Mathf.FloorToInt(posCopy.z - 3.0f); iz <= Mathf.FloorToInt(posCopy.z + 3.0f) && !collides; iz++)
                             {
                                 if (AABB(
                                     posCopy.x,
@@ -369,37 +368,37 @@ public class Entity
                                     // The flag is set when the raised box overlaps any block. The
                                     // loop conditions then end all three loops, and the step is
                                     // taken only if it stays unset.
-                                    noCollision = true;
+                                    collides = true;
                                     break;
                                 }
                             }
                         }
                     }
-                    if (!noCollision)
+                    if (!collides)
                     {
                         pos = posCopy;
                     }
 
                 }
             }
-            if (collidedBlocksTop.Count > 0)
+            if (collidedBlocksZ.Count > 0)
             {
                 float maxY = 999;
                 //find the highest block
-                for (int i = 0; i < collidedBlocksTop.Count; i++)
+                for (int i = 0; i < collidedBlocksZ.Count; i++)
                 {
-                    Block block = collidedBlocksTop[i];
-                    float oset = collidedYTop[i];
+                    Block block = collidedBlocksZ[i];
+                    float blockY = collidedYZ[i];
                     if (i == 0)
                     {
-                        maxY = oset + block.collisionBounds[0].end.y;
+                        maxY = blockY + block.collisionBounds[0].end.y;
                     }
                     for (int j = 0; j < block.collisionBounds.Length; j++)
                     {
                         Bounds bounds = block.collisionBounds[j];
-                        if (oset + bounds.end.y > maxY)
+                        if (blockY + bounds.end.y > maxY)
                         {
-                            maxY = oset + bounds.end.y;
+                            maxY = blockY + bounds.end.y;
                         }
                     }
                 }
@@ -412,12 +411,12 @@ public class Entity
                 float stepHeight = posCopy.y - oldPos.y;
                 if (stepHeight > 0.0f && stepHeight <= maxStep)
                 {
-                    bool noCollision = false;
-                    for (int ix = Mathf.FloorToInt(posCopy.x - 3.0f); ix <= Mathf.FloorToInt(posCopy.x + 3.0f) && !noCollision; ix++)
+                    bool collides = false;
+                    for (int ix = Mathf.FloorToInt(posCopy.x - 3.0f); ix <= Mathf.FloorToInt(posCopy.x + 3.0f) && !collides; ix++)
                     {
-                        for (int iy = Mathf.FloorToInt(posCopy.y - 3.0f); iy <= Mathf.FloorToInt(posCopy.y + 3.0f) && !noCollision; iy++)
+                        for (int iy = Mathf.FloorToInt(posCopy.y - 3.0f); iy <= Mathf.FloorToInt(posCopy.y + 3.0f) && !collides; iy++)
                         {
-                            for (int iz = Mathf.FloorToInt(posCopy.z - 3.0f); iz <= Mathf.FloorToInt(posCopy.z + 3.0f) && !noCollision; iz++)
+                            for (int iz = Mathf.FloorToInt(posCopy.z - 3.0f); iz <= Mathf.FloorToInt(posCopy.z + 3.0f) && !collides; iz++)
                             {
                                 if (AABB(
                                     posCopy.x,
@@ -431,13 +430,13 @@ public class Entity
                                     iz
                                     ))
                                 {
-                                    noCollision = true;
+                                    collides = true;
                                     break;
                                 }
                             }
                         }
                     }
-                    if (!noCollision)
+                    if (!collides)
                     {
                         pos = posCopy;
                     }
@@ -452,16 +451,16 @@ public class Entity
 
 
         //Keep within the world edges
-        float minPos = 32.1f;
+        float minPosX = 32.1f;
         float minPosZ = 32.1f;
         // X and Z are kept at least 32.1 inside each world edge, counting the entity's width on
         // the far side. Example: a world 256 wide gives a max x of 256 - 32.1 - 0.8 = 223.1.
-        float maxPosX = World.chunks.GetLength(0) * Chunk.chunkWidth - 32.1f - width;
-        float maxPosZ = World.chunks.GetLength(1) * Chunk.chunkWidth - 32.1f - width;
+        float maxPosX = World.chunks.GetLength(0) * Chunk.chunkWidth - minPosX - width;
+        float maxPosZ = World.chunks.GetLength(1) * Chunk.chunkWidth - minPosZ - width;
 
-        if (pos.x < minPos)
+        if (pos.x < minPosX)
         {
-            pos.x = minPos;
+            pos.x = minPosX;
             vel.x = 0;
         }
         if (pos.z < minPosZ)
@@ -556,11 +555,11 @@ public class Entity
 
     public static void DoAllEntityRemovals()
     {
-        List<Entity> fd = World.entities.FindAll(entity => entity.shouldBeRemoved);
+        List<Entity> removed = World.entities.FindAll(entity => entity.shouldBeRemoved);
 
-        for (int i = 0; i < fd.Count; i++)
+        for (int i = 0; i < removed.Count; i++)
         {
-            World.entities.Remove(fd[i]);
+            World.entities.Remove(removed[i]);
         }
 
     }

@@ -45,21 +45,21 @@ public class Player : Entity
 			// fractions, matching ScreenToViewportPoint in both axes.
 			Vector2 rtSize = (rt.sizeDelta / 600f);
 			rtSize.x /= Camera.main.aspect;
-			Vector2 leftRight = centerPos - (rtSize / 2f);
+			Vector2 bottomLeft = centerPos - (rtSize / 2f);
 
 			Vector2 mouseViewPos = Camera.main.ScreenToViewportPoint (Input.mousePosition);
-			Vector2 mousePosToTopLeft = mouseViewPos - leftRight;
-			Vector2 mousePosToTopLeftPercent = new Vector2 (mousePosToTopLeft.x / rtSize.x, mousePosToTopLeft.y / rtSize.y);
+			Vector2 mousePosToBottomLeft = mouseViewPos - bottomLeft;
+			Vector2 mousePosToBottomLeftPercent = new Vector2 (mousePosToBottomLeft.x / rtSize.x, mousePosToBottomLeft.y / rtSize.y);
 
 			if (Application.platform == RuntimePlatform.WindowsEditor) {
 				debugText = "Debug - Windows" + Environment.NewLine;
 				debugText += pos + Environment.NewLine;
 				if (Input.GetMouseButton (0)) {
-					Vector2 noramlizedInPad = (mousePosToTopLeftPercent - new Vector2 (0.5f, 0.5f)).normalized;
+					Vector2 normalizedInPad = (mousePosToBottomLeftPercent - new Vector2 (0.5f, 0.5f)).normalized;
 					// Rotates the pad direction by -yaw so that pushing up on the pad walks the
 					// way the camera faces.
-					movement.x = noramlizedInPad.x * (float)Math.Cos (-yaw) - noramlizedInPad.y * (float)Math.Sin (-yaw);
-					movement.y = noramlizedInPad.x * (float)Math.Sin (-yaw) + noramlizedInPad.y * (float)Math.Cos (-yaw);
+					movement.x = normalizedInPad.x * (float)Math.Cos (-yaw) - normalizedInPad.y * (float)Math.Sin (-yaw);
+					movement.y = normalizedInPad.x * (float)Math.Sin (-yaw) + normalizedInPad.y * (float)Math.Cos (-yaw);
 				}
 			}
 
@@ -72,30 +72,30 @@ public class Player : Entity
 				}
 
 				Vector2 viewPos = Camera.main.ScreenToViewportPoint (touch.position);
-				Vector2 posToTopLeft = viewPos - leftRight;
-				Vector2 posToTopLeftPercent = new Vector2 (posToTopLeft.x / rtSize.x, posToTopLeft.y / rtSize.y);
+				Vector2 posToBottomLeft = viewPos - bottomLeft;
+				Vector2 posToBottomLeftPercent = new Vector2 (posToBottomLeft.x / rtSize.x, posToBottomLeft.y / rtSize.y);
 
 				Vector2 startTouchPos = startTouchPoses [touch.fingerId];
-				Vector2 startposToTopLeft = startTouchPos - leftRight;
-				Vector2 startposToTopLeftPercent = new Vector2 (startposToTopLeft.x / rtSize.x, startposToTopLeft.y / rtSize.y);
+				Vector2 startPosToBottomLeft = startTouchPos - bottomLeft;
+				Vector2 startPosToBottomLeftPercent = new Vector2 (startPosToBottomLeft.x / rtSize.x, startPosToBottomLeft.y / rtSize.y);
 
 				// Only touches that began inside the pad steer or jump; a touch that starts
 				// elsewhere pans the view even if it slides onto the pad.
-				if (startposToTopLeftPercent.x >= 0 && startposToTopLeftPercent.y >= 0 && startposToTopLeftPercent.x <= 1 && startposToTopLeftPercent.y <= 1) {
-					bool jumpLeft = posToTopLeftPercent.x <= 1f / 3f;
-					bool jumpRight = posToTopLeftPercent.x >= 2f / 3f;
-					bool jumpUp = posToTopLeftPercent.y <= 1f / 3f;
-					bool jumpDown = posToTopLeftPercent.y >= 2f / 3f;
+				if (startPosToBottomLeftPercent.x >= 0 && startPosToBottomLeftPercent.y >= 0 && startPosToBottomLeftPercent.x <= 1 && startPosToBottomLeftPercent.y <= 1) {
+					bool inLeftThird = posToBottomLeftPercent.x <= 1f / 3f;
+					bool inRightThird = posToBottomLeftPercent.x >= 2f / 3f;
+					bool inBottomThird = posToBottomLeftPercent.y <= 1f / 3f;
+					bool inTopThird = posToBottomLeftPercent.y >= 2f / 3f;
 
 					// The centre third of the pad in both axes is the jump button; any outer cell
 					// steers in the direction from the pad centre.
-					if (!jumpLeft && !jumpRight && !jumpUp && !jumpDown) {
+					if (!inLeftThird && !inRightThird && !inBottomThird && !inTopThird) {
 						Jump ();
 					} else {
-						Vector2 noramlizedInPad = (posToTopLeftPercent - new Vector2 (0.5f, 0.5f)).normalized;
+						Vector2 normalizedInPad = (posToBottomLeftPercent - new Vector2 (0.5f, 0.5f)).normalized;
 
-						movement.x = noramlizedInPad.x * (float)Math.Cos (-yaw) - noramlizedInPad.y * (float)Math.Sin (-yaw);
-						movement.y = noramlizedInPad.x * (float)Math.Sin (-yaw) + noramlizedInPad.y * (float)Math.Cos (-yaw);
+						movement.x = normalizedInPad.x * (float)Math.Cos (-yaw) - normalizedInPad.y * (float)Math.Sin (-yaw);
+						movement.y = normalizedInPad.x * (float)Math.Sin (-yaw) + normalizedInPad.y * (float)Math.Cos (-yaw);
 					}
 				} else {
 					//Detect if touch landed on ui button
@@ -108,10 +108,10 @@ public class Player : Entity
 							Vector2 uiPosCenter = Camera.main.ScreenToViewportPoint (uiRT.position);
 							Vector2 uiRTSize = (uiRT.sizeDelta / 600f);
 							uiRTSize.x /= Camera.main.aspect;
-							Vector2 uiLeftRight = uiPosCenter - (uiRTSize / 2f);
-							Vector2 uiRightLeft = uiPosCenter + (uiRTSize / 2f);
+							Vector2 uiBottomLeft = uiPosCenter - (uiRTSize / 2f);
+							Vector2 uiTopRight = uiPosCenter + (uiRTSize / 2f);
 
-							if (startTouchPos.x >= uiLeftRight.x && startTouchPos.y >= uiLeftRight.y && startTouchPos.x <= uiRightLeft.x && startTouchPos.y <= uiRightLeft.y) {
+							if (startTouchPos.x >= uiBottomLeft.x && startTouchPos.y >= uiBottomLeft.y && startTouchPos.x <= uiTopRight.x && startTouchPos.y <= uiTopRight.y) {
 								isOverSolidUI = true;
 								break;
 							}
@@ -128,7 +128,7 @@ public class Player : Entity
 					}
 
 					//touch pan
-					Vector2 scrollVec = (touch.deltaPosition / (float)Screen.width) * Controls.lookSensitivity;
+					Vector2 scrollVec = (touch.deltaPosition / Screen.width) * Controls.lookSensitivity;
 					yaw += scrollVec.x;
 					pitch -= scrollVec.y;
 				}

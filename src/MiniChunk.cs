@@ -101,24 +101,24 @@ public class MiniChunk
             cx = ixstart + ix;
             // True on either outer x layer of the chunk, where cx - 1 or cx + 1 would leave the
             // blocks array.
-            var minX = (cx == 0 || cx == Chunk.chunkWidth - 1);
+            var edgeX = (cx == 0 || cx == Chunk.chunkWidth - 1);
 
             for (iz = 0; iz < miniChunkSize; iz++)
             {
                 wz = worldZ + iz;
                 cz = izstart + iz;
-                var minZ = (cz == 0 || cz == Chunk.chunkWidth - 1);
+                var edgeZ = (cz == 0 || cz == Chunk.chunkWidth - 1);
 
                 for (iy = 0; iy < miniChunkSize; iy++)
                 {
                     wy = worldY + iy;
                     cy = iystart + iy;
-                    var minY = (cy == 0 || cy == Chunk.chunkHeight - 1);
+                    var edgeY = (cy == 0 || cy == Chunk.chunkHeight - 1);
 
                     // If the block touches any chunk border, all four horizontal neighbours are
                     // read through World, even on axes that are not at a border. The direct array
                     // reads below are only in range when this is false.
-                    bool chunkEdge = (minX || minY || minZ);
+                    bool chunkEdge = (edgeX || edgeY || edgeZ);
 
                     // Block.fromID is indexed by the stored block id, so every id in chunk.blocks
                     // must have an entry.

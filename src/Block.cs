@@ -213,17 +213,17 @@ public class Block {
         // Per-axis face brightness drops; each pair of faces gets a bright and a dark side,
         // filling the 6 rows of sideColors.
         float[] targetedSideBrightnessPercent = new float[]{0.3f, 0.5f, 0.15f};
-        float dayLight = targetedSideBrightnessPercent[0];
+        float largestDrop = targetedSideBrightnessPercent[0];
         for (int i = 1; i < targetedSideBrightnessPercent.Length; i++){
-            if (targetedSideBrightnessPercent[i] > dayLight)
+            if (targetedSideBrightnessPercent[i] > largestDrop)
             {
-                dayLight = targetedSideBrightnessPercent[i];
+                largestDrop = targetedSideBrightnessPercent[i];
             }
         }
         for (int i = 0; i < targetedSideBrightnessPercent.Length; i++) {
 
             // The largest drop (0.5) maps to bright 1. For 0.3: bright 0.8, dark 0.5.
-            float bright = 1 - dayLight + targetedSideBrightnessPercent[i];
+            float bright = 1 - largestDrop + targetedSideBrightnessPercent[i];
             float dark = bright - targetedSideBrightnessPercent[i];
 
             sideColors[i * 2, 0] = new Color(bright, bright, bright);
@@ -257,10 +257,10 @@ public class Block {
             // Blocks with no icon name get no icon.
             if (iconName == string.Empty || iconName == null) continue;
             // Converts UVs back to cell indices, then to pixel offsets in the atlas.
-            float j = block.texturePos.x * 8;
-            float k = block.texturePos.y * 8;
-            int x = Mathf.RoundToInt(j * textureBlockSize);
-            int y = Mathf.RoundToInt(k * textureBlockSize);
+            float cellX = block.texturePos.x * 8;
+            float cellY = block.texturePos.y * 8;
+            int x = Mathf.RoundToInt(cellX * textureBlockSize);
+            int y = Mathf.RoundToInt(cellY * textureBlockSize);
             Sprite sprite;
             // A dedicated sprite under Sprites/Blocks overrides the atlas cell. Only that branch
             // leaves iconSpriteActive unset.

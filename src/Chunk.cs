@@ -68,7 +68,7 @@ public class Chunk
 	/// in it.
 	/// </summary>
 	public static int buildChunkPhase = 0;
-	public static int buildChunkphaseY = 0;
+	public static int buildChunkPhaseY = 0;
 	private static List<MiniChunk> buildChunkMinis = new List<MiniChunk>();
 
 	////////////////////////////////////////
@@ -112,7 +112,7 @@ public class Chunk
 				// (int)(0.47 * 64) = 30, keeping the surface near y 29..35.
 				float scaledNoise = Mathf.Lerp(noise, scale, toScale);
 
-				int height = (int)(scaledNoise * 64);
+				int height = (int)(scaledNoise * chunkHeight);
 
 				if (!forceDefaultBiome)
 				{
@@ -278,7 +278,7 @@ public class Chunk
 
 		// Copper at density 0.03 with maxY 38 gives (int)(16384 * 0.03 * 38 / 64) = 291 tries per
 		// chunk.
-		int numOre = (int)(volume * density * ((float)maxY / 64f));
+		int numOre = (int)(volume * density * ((float)maxY / chunkHeight));
 
 		for (int i = 0; i < numOre; i++)
 		{
@@ -474,9 +474,7 @@ public class Chunk
 	{
 		if (buildingChunk == null)
 		{
-			int num = chunksToBuildFaces.Count;
-
-			if (num >= 1)
+			if (chunksToBuildFaces.Count >= 1)
 			{
 				buildingChunk = chunksToBuildFaces[0];
 				chunksToBuildFaces.RemoveAt(0);
@@ -487,7 +485,7 @@ public class Chunk
 		{
 			if (buildChunkPhase == 0)
 			{
-				if (buildChunkphaseY == 0)
+				if (buildChunkPhaseY == 0)
 				{
 					buildChunkMinis = new List<MiniChunk>();
 				}
@@ -499,7 +497,7 @@ public class Chunk
 			int miniZ = buildChunkPhase / MiniChunk.miniHorzmax;
 			int worldBlockZ = buildingChunk.worldZ + miniZ * MiniChunk.miniChunkSize;
 
-			int i = buildChunkphaseY;
+			int i = buildChunkPhaseY;
 			// Empty minis are skipped within this call; the loop stops after the first mini that
 			// has faces, and i++ makes the next call start past it.
 			for (; i < MiniChunk.miniVertmax; i++)
@@ -522,7 +520,7 @@ public class Chunk
 				}
 			}
 
-			buildChunkphaseY = i;
+			buildChunkPhaseY = i;
 			
 			// The chunk is finished when the last column is past its top mini; it then gets
 			// the collected minis, combined, and the state is reset for the next queued chunk.
@@ -534,7 +532,7 @@ public class Chunk
 					buildingChunk.CombineMeshes();
 					buildingChunk.isRendered = true;
 					buildChunkPhase = 0;
-					buildChunkphaseY = 0;
+					buildChunkPhaseY = 0;
 					buildingChunk = null;
 				}
 			}
@@ -543,7 +541,7 @@ public class Chunk
 				if (i >= MiniChunk.miniVertmax)
 				{
 					buildChunkPhase++;
-					buildChunkphaseY = 0;
+					buildChunkPhaseY = 0;
 				}
 			}
 		}

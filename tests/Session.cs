@@ -28,7 +28,7 @@ public sealed class Session : IDisposable
         Chunk.chunksToBuildFaces.Clear();
         Chunk.buildingChunk = null;
         Chunk.buildChunkPhase = 0;
-        Chunk.buildChunkphaseY = 0;
+        Chunk.buildChunkPhaseY = 0;
         Inventory.quantities = new int[256];
         Inventory.order = new List<Block>();
         Crafting.recipes.Clear();

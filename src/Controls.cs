@@ -195,9 +195,9 @@ public class Controls : MonoBehaviour
 
 					if (!blockInsidePlayer)
 					{
-						var block2 = World.GetBlock(blockAtX, blockAtY, blockAtZ);
+						var blockAt = World.GetBlock(blockAtX, blockAtY, blockAtZ);
 
-						if (block2.placeCrushable)
+						if (blockAt.placeCrushable)
 						{
 							// One item is taken only when PlaceBlock reports success.
 							if (World.PlaceBlock(blockAtX, blockAtY, blockAtZ, holdItem))

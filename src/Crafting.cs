@@ -174,7 +174,7 @@ public class Crafting
         rt.localScale = new Vector3(1f, 1f, 1f);
         rt.offsetMin = new Vector2(0f, 0f);
         rt.offsetMax = new Vector2(0f, 0f);
-        rt.sizeDelta = new Vector2(0, 100);
+        rt.sizeDelta = new Vector2(0, craftingItemSpacing);
 
         GameObject Item = ins.transform.Find("Item").gameObject;
         string itemText = string.Empty;
@@ -253,8 +253,7 @@ public class Crafting
 
                 for (int j = 0; j < children.Length; j++)
                 {
-                    // This reads item.type.children directly, the same array as children.
-                    Block child = item.type.children[j];
+                    Block child = children[j];
                     int amount = Inventory.GetAmount(child);
                     left -= amount;
                     if (left <= 0)

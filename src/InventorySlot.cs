@@ -7,10 +7,7 @@ public class InventorySlot : MonoBehaviour
 {
     public void SlotSelected()
     {
-        string s = this.name;
-
-        int num = int.Parse(s);
-        Controls.InventorySelect(num);
+        Controls.InventorySelect(int.Parse(this.name));
 
     }
 }

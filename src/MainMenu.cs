@@ -116,7 +116,7 @@ public class MainMenu : MonoBehaviour {
         }
         string stringSeconds = seconds.ToString();
         // Pads to two digits.
-        if (stringSeconds.Length <= 1f) {
+        if (stringSeconds.Length <= 1) {
             stringSeconds = "0" + stringSeconds;
         }
         TimeDisplayObject.GetComponent<UnityEngine.UI.Text>().text = minutes + ":" + stringSeconds;

@@ -27,13 +27,12 @@ public class Loading : MonoBehaviour {
 		Player.local.pos.x = World.chunks.GetLength(0) * Chunk.chunkWidth/2 + 0.1f;
 		Player.local.pos.z = World.chunks.GetLength(1) * Chunk.chunkWidth/2;
 		viewXSize = World.GetViewXSize();
-		((RectTransform)LoadingDotsObject.transform).localPosition = new Vector2((viewXSize-1f) * -25f /2f, -70f);
+		LoadingDotsObject.transform.localPosition = new Vector2((viewXSize-1f) * -25f /2f, -70f);
 		LoadingDots = new GameObject[viewXSize];
 		for (int i = 0; i < LoadingDots.Length; i++) {
 			GameObject newDot = (GameObject)Instantiate(LoadingDotPrefab, Vector3.zero, Quaternion.identity);
 			newDot.transform.SetParent(LoadingDotsObject.transform);
-			RectTransform rectTrans = (RectTransform)newDot.transform;
-			rectTrans.localPosition = new Vector2(i*25, 0);
+			newDot.transform.localPosition = new Vector2(i*25, 0);
 			LoadingDots[i] = newDot;
 		}
 	}

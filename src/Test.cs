@@ -55,9 +55,9 @@ public class Test : MonoBehaviour
 		// For example, with 28 slots and 6 per row this is 5 rows, giving 30 grid slots.
 		int slotsVertical = Mathf.CeilToInt (minSlots / (float)slotsHorizontal);
 
-		int totalInvRows = slotsHorizontal * slotsVertical;
+		int gridSlots = slotsHorizontal * slotsVertical;
 
-		Inventory.invSlots = new GameObject[slotIDOffset + totalInvRows];
+		Inventory.invSlots = new GameObject[slotIDOffset + gridSlots];
 		for (int i = 0; i < HotbarObjects.Length; i++) {
 			Inventory.invSlots [i] = HotbarObjects [i];
 		}
@@ -69,10 +69,9 @@ public class Test : MonoBehaviour
 			for (int x = 0; x < slotsHorizontal; x++) {
 				GameObject invSlot = (GameObject)Instantiate (SlotPrefab, new Vector3 (0, 0, 0), Quaternion.identity);
 				invSlot.transform.SetParent (SlotsInnerObject.transform);
-				RectTransform invSlotRT = (RectTransform)invSlot.transform;
 				float xOffset = 2f + x * totalWidthSlot - (parentWidth / 2) + slotWidth / 2;
-				invSlotRT.localPosition = new Vector3 (xOffset, yOffset, 0);
-				invSlotRT.localScale = new Vector3 (1, 1, 1);
+				invSlot.transform.localPosition = new Vector3 (xOffset, yOffset, 0);
+				invSlot.transform.localScale = new Vector3 (1, 1, 1);
 				slotIDOffset++;
 				Inventory.invSlots [slotIDOffset - 1] = invSlot;
 				// The slot is named for its 1-based id, one more than its index in invSlots.
